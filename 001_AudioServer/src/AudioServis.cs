@@ -50,7 +50,7 @@ namespace AudioServer
             // The server, and with it playback and the listener, is created only when the licence
             // check returns OK. Otherwise the service runs with no server.
             licencingClient = new LicenceClient("y3tYSMzcNna4uHygKKcEorUQtz2tmN2lqdtTJCHo1+F8Pn5sNG2BSG2R/T96rGqtVh/tYd/N6icaMkwXNRIUN1Mi0a9Z43MoXDNUKIV1puS08cpO/FTscc12Xua9GMRRDIOy2Oo9MX/vTNd3+GnulArnHsKKlD860xpEDekd2A2=", "AQAB", 5, 5, "Galrovia\\AudioServer\\Licence", false, "www.licensing.example", 80, "ProductRegistration.aspx");
-            if (licencingClient.CheckLicence() == LicencingComponent.Protocol.ResponseStatus.OK)
+            if (licencingClient.CheckLicence() == LicencingComponent.Protocol.ResponseStatus.RS_OK)
             {
                 server = new Server(); 
             }

@@ -195,9 +195,9 @@ namespace AudioServer
                 object pom = lista[sp];
                 // Moving a song across the current one shifts the current index by one; moving the
                 // current song itself makes the target its new index.
-                if (sp < trenutnaPozicija && np > trenutnaPozicija)
+                if (sp < trenutnaPozicija && np >= trenutnaPozicija)
                     trenutnaPozicija--;
-                else if (sp > trenutnaPozicija && np < trenutnaPozicija)
+                else if (sp > trenutnaPozicija && np <= trenutnaPozicija)
                     trenutnaPozicija++;
                 else if(sp==trenutnaPozicija)
                     trenutnaPozicija=np;

@@ -20,7 +20,7 @@ namespace AudioServer
 		private System.Threading.Thread nitReprodukcije;
 		private System.Timers.Timer tajmerSesija;
 		private System.Timers.Timer tajmerReprodukcije;
-		private Protokol.stanjeReprodukcije stanje = Protokol.stanjeReprodukcije.Stop;
+		private Protokol.stanjeReprodukcije stanje = Protokol.stanjeReprodukcije.SR_STOPIRANO;
 		private bool otvorenaDatoteka = false;
 		private short jacinaZvuka = 100;
 		private long sledeciRbStanja;
@@ -165,31 +165,31 @@ namespace AudioServer
 				{
 					switch(kom.komanda)
 					{
-						case Protokol.tipKomande.ServerPlay:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_START:
 							this.PocniReprodukciju();
 							break;
-						case Protokol.tipKomande.ServerStop:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_STOP:
 							this.ZaustaviReprodukciju();
 							break;
-						case Protokol.tipKomande.ServerPause:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_PAUZA:
 							this.PauzirajReprodukciju();
 							break;
-						case Protokol.tipKomande.ServerNext:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_SLEDECA:
 							this.SledecaPesma();
 							break;
-						case Protokol.tipKomande.ServerPrevious:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_PRETHODNA:
 							this.PrethodnaPesma();
 							break;
-						case Protokol.tipKomande.ServerSynchron:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_SINHRO:
 							this.SinhronizacijaReprodukcije();
 							break;
-						case Protokol.tipKomande.ServerSeek:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_SKOK:
 							this.Premotavanje(kom.vrednost);
 							break;
-						case Protokol.tipKomande.ServerPosition:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_TREN_PESMA:
 							this.PromenaTrenutnePesme(kom.vrednost); 
 							break;
-						case Protokol.tipKomande.ServerVolume:
+						case Protokol.tipKomande.TPP_REPRODUKCIJA_JACINA:
 							this.JacinaZvuka(kom.vrednost);
 							break;
                         default:
@@ -207,7 +207,7 @@ namespace AudioServer
 		public void PocniReprodukciju()
 		{
 			// A second Play while playing does nothing, so the end timer is not reset.
-			if(this.stanje==Protokol.stanjeReprodukcije.Igra)
+			if(this.stanje==Protokol.stanjeReprodukcije.SR_REPRODUKOVANJE)
 				return;
 			if(!this.otvorenaDatoteka)
 			{
@@ -220,15 +220,15 @@ namespace AudioServer
 					return;
 				}
 				mciSendString("play Pesma", null, 0, IntPtr.Zero);
-				this.stanje = Protokol.stanjeReprodukcije.Igra;
+				this.stanje = Protokol.stanjeReprodukcije.SR_REPRODUKOVANJE;
 				// For a freshly opened file the timer covers the full song length; resuming from
 				// pause uses the interval left over by PauzirajReprodukciju.
 				this.tajmerReprodukcije.Interval = trPesma.Duzina * 1000;
 			}
-			else if (this.stanje == Protokol.stanjeReprodukcije.Pauza)
+			else if (this.stanje == Protokol.stanjeReprodukcije.SR_PAUZIRANO)
 			{
 				mciSendString("resume Pesma", null, 0, IntPtr.Zero);
-				this.stanje = Protokol.stanjeReprodukcije.Igra;
+				this.stanje = Protokol.stanjeReprodukcije.SR_REPRODUKOVANJE;
 			}
 			this.tajmerReprodukcije.Enabled = true;
 		}
@@ -240,14 +240,14 @@ namespace AudioServer
 		{
 			if (this.otvorenaDatoteka)
 			{
-				if (this.stanje != Protokol.stanjeReprodukcije.Stop)
+				if (this.stanje != Protokol.stanjeReprodukcije.SR_STOPIRANO)
 				{
 					// Stopping also closes the MCI alias, so the next Play reopens the current
 					// song from its start.
 					mciSendString("stop Pesma", null, 0, IntPtr.Zero);
 					mciSendString("close Pesma", null, 0, IntPtr.Zero);
 					this.otvorenaDatoteka = false;
-					this.stanje = Protokol.stanjeReprodukcije.Stop;
+					this.stanje = Protokol.stanjeReprodukcije.SR_STOPIRANO;
 					this.pozicijaReprodukcije = 0;
 					this.tajmerReprodukcije.Enabled = false;
 				}
@@ -258,14 +258,14 @@ namespace AudioServer
 		///</summary> 
 		public void PauzirajReprodukciju()
 		{
-			if (this.otvorenaDatoteka && this.stanje == Protokol.stanjeReprodukcije.Igra)
+			if (this.otvorenaDatoteka && this.stanje == Protokol.stanjeReprodukcije.SR_REPRODUKOVANJE)
 			{
 				mciSendString("pause Pesma", null, 0, IntPtr.Zero);
 				System.Text.StringBuilder vrednost = new System.Text.StringBuilder(100);
 				mciSendString("status Pesma position", vrednost, 100, IntPtr.Zero);
 				//Konvertovanje milisekundi u sekunde zaokruzeno na niže
 				this.pozicijaReprodukcije = (short)(int.Parse(vrednost.ToString()) / 1000);
-				this.stanje = Protokol.stanjeReprodukcije.Pauza;
+				this.stanje = Protokol.stanjeReprodukcije.SR_PAUZIRANO;
 				this.tajmerReprodukcije.Enabled = false;
 				// The remaining time is stored for the resume, e.g. a 200 s song paused at 83 s
 				// gets 117000 ms.
@@ -285,7 +285,7 @@ namespace AudioServer
 				// Playback restarts only if something was playing or paused; a stopped player
 				// stays stopped on the new song.
 				bool rep = false;
-				if (this.stanje != Protokol.stanjeReprodukcije.Stop)
+				if (this.stanje != Protokol.stanjeReprodukcije.SR_STOPIRANO)
 					rep = true;
 				this.ZaustaviReprodukciju();
 				if (rep)
@@ -303,7 +303,7 @@ namespace AudioServer
 			if (p != null)
 			{
 				bool rep = false;
-				if (this.stanje != Protokol.stanjeReprodukcije.Stop)
+				if (this.stanje != Protokol.stanjeReprodukcije.SR_STOPIRANO)
 					rep = true;
 				this.ZaustaviReprodukciju();
 				if (rep)
@@ -346,7 +346,7 @@ namespace AudioServer
 				return;
 			if (this.otvorenaDatoteka)
 			{
-				if(this.stanje!=Protokol.stanjeReprodukcije.Stop)
+				if(this.stanje!=Protokol.stanjeReprodukcije.SR_STOPIRANO)
 				{
 					this.pozicijaReprodukcije=(short)poz;
 					mciSendString("seek Pesma to " + (poz * 1000), null, 0, IntPtr.Zero);
@@ -387,7 +387,7 @@ namespace AudioServer
 			nitOsluskivanja.Abort();
 			portOsluskivanja.Close();
 			this.tajmerSesija.Enabled = false;
-			foreach(Sesija s in sesije)
+			foreach(Sesija s in sesije.ToArray())
 			{
 				s.PrekidVeze();    
 			}
@@ -414,7 +414,7 @@ namespace AudioServer
 		{
 			lock(sesije)
 			{
-				foreach(Sesija s in sesije)
+				foreach(Sesija s in sesije.ToArray())
 				{
 					// The timer fires every 5 seconds, so 5 is taken from each session's remaining
 					// time on each tick.
@@ -431,7 +431,7 @@ namespace AudioServer
 		{
 			// The end of a song is handled as a Next command on the playback thread, not on the
 			// timer thread.
-			IzvrsiKomanduReprodukcije(new komandaReprodukcije(Protokol.tipKomande.ServerNext,0));
+			IzvrsiKomanduReprodukcije(new komandaReprodukcije(Protokol.tipKomande.TPP_REPRODUKCIJA_SLEDECA,0));
 		}
 		public ListaPesama Lista
 		{

@@ -167,7 +167,7 @@ namespace AudioServer
                 Protokol.PesmaUBazi pes = server.Baza.VratiPesmu(id);
             
                 // Za dodavanje je dovoljan korisnik sa nivoom korisnika.
-                if (pes == null || (poz != -1 && nivoOvlascenja < (int) Protokol.nivoOvlascenjaKorisnika.operater))
+                if (pes == null || (poz != -1 && nivoOvlascenja < (int) Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
                 {
                     kom = new Protokol.Greska("Cannot add song to playlist!", sid);
                 }
@@ -178,7 +178,7 @@ namespace AudioServer
                     {
                         // Potvrdi da je dodato.
                         kom = new Protokol.Odgovor(sid);
-                        server.OsvezavanjeStanja(Protokol.tipKomande.TekucaPesma);
+                        server.OsvezavanjeStanja(Protokol.tipKomande.TPP_REPRODUKCIJA_TREN_PESMA);
                     }
                     else
                     {
@@ -189,7 +189,7 @@ namespace AudioServer
             else
             {
                 // Proveri ovlascenja korisnika.
-                if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+                if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
                 {
                     return;
                 }
@@ -198,7 +198,7 @@ namespace AudioServer
                 {
                     // Potvrdi da je uspesno uklonjeno.
                     kom = new Protokol.Odgovor(sid);
-                    server.OsvezavanjeStanja(Protokol.tipKomande.TekucaPesma);
+                    server.OsvezavanjeStanja(Protokol.tipKomande.TPP_REPRODUKCIJA_TREN_PESMA);
                 }
                 else
                 {
@@ -211,7 +211,7 @@ namespace AudioServer
         override public void IzmenaPozListe(Int64 id, Int64 sp, Int64 np)
         {
             // Proveri da li korisnik ima ovlascenja.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -232,7 +232,7 @@ namespace AudioServer
             
                 // Posalji potvrdu da je uspesno premesteno.
                 kom = new Protokol.Odgovor(sid);
-                server.OsvezavanjeStanja(Protokol.tipKomande.IzmenaPozListe);
+                server.OsvezavanjeStanja(Protokol.tipKomande.TPP_LISTA_PROMENA_POZICIJE);
             }
             kom.Posalji(soket);
         }  // IzmenaPozListe().
@@ -252,19 +252,19 @@ namespace AudioServer
             {
                 // Izvrsi pretragu prema zadatom tipu i napravi odgovarajucu komandu.
                 
-                case (Protokol.tipKomande.ListaPesama):
+                case (Protokol.tipKomande.TPP_LISTA):
 
                     kom = new Protokol.SpisakListePesama(sid);
                     server.Lista.PopuniSpisakZaSlanje(spisak);
                     break;
                 
-                case (Protokol.tipKomande.UFajlu):
+                case (Protokol.tipKomande.TPP_NALOZI):
 
                     kom = new Protokol.SpisakNaloga(sid);
                     server.Baza.SpisakNaloga(spisak);
                     break;
 
-                case (Protokol.tipKomande.SpisakPesama):
+                case (Protokol.tipKomande.TPP_BAZA):
 
                     kom = new Protokol.SpisakPesama(sid);
                     server.Baza.SpisakPesama(spisak);
@@ -287,14 +287,14 @@ namespace AudioServer
         override public void DodavanjePesme(string ime, string izv, short duz, int vel)
         {
             // Proveri ovlascenja sesije.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
             // Server prima zadati broj octeta, konkretno pesmu i smesta je u svoj fajl sistem.
     
             // Kreiranje naziva fajla. Format: izvodjac - ime.mp3 (podrazumevan format mp3).
-            string fnaziv = server.Podesavanja.LokacijaBaze + NazivFajla(izv + " - " + ime + ".mp3");
+            string fnaziv = Path.Combine(server.Podesavanja.LokacijaBaze, NazivFajla(izv + " - " + ime + ".mp3"));
     
             // Posalji odgovor da je prijem pesme otpoceo.
             Protokol.Komanda poc = new Protokol.PocetakPrenosaPesme(sid);
@@ -346,7 +346,7 @@ namespace AudioServer
         override public void DodavanjeNaloga(string ime, string sifra, int nivo)
         {
             // Proveri da li korisnik ima ovlascenja.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -369,7 +369,7 @@ namespace AudioServer
         override public void BrisanjeIzBaze(bool nalog, Int64 id)
         {
             // Proveri da li korisnik ima ovlascenja.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -416,7 +416,7 @@ namespace AudioServer
         override public void IzmenaPesme(Int64 id, string nIme, string nIzv)
         {
             // Proveri da li korisnik ima ovlascenja.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -452,7 +452,7 @@ namespace AudioServer
             }
 
             // Proveri da li korisnik ima ovlascenja za promenu parametara.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -471,7 +471,7 @@ namespace AudioServer
         override public void Reprodukcija(Protokol.tipKomande kom)
         {
             // Proveri ovlascenja ukoliko je akcija promena statusa (sve akcije osim osvezavanja tajmera).
-            if (kom != Protokol.tipKomande.OsvezavanjeTajmera && !ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (kom != Protokol.tipKomande.TPP_REPRODUKCIJA_SINHRO && !ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -488,7 +488,7 @@ namespace AudioServer
         override public void PromenaReprodukcije(Protokol.tipKomande t, int vr)
         {
             // Proveri ovlascenja korisnika.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -505,7 +505,7 @@ namespace AudioServer
         override public void PodesavanjeListe(bool ponvaljanje, bool slIzbor, int duplikati, int duzina)
         {
             // Proveri da li korisnik ima ovlascenja.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }
@@ -523,7 +523,7 @@ namespace AudioServer
         override public void PodesavanjeSistema(short vrSesije, short brSesija)
         {
             // Proveri da li korisnik ima ovlascenja.
-            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.operater))
+            if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
             {
                 return;
             }

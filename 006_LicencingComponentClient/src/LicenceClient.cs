@@ -83,6 +83,30 @@ namespace LicencingComponent.Client
             return CheckLicence();
         }
 
+        public ResponseStatus CheckLicence()
+        {
+            if (!_licenceData.IsRegistrationDateStored() || !_licenceData.IsLicenceTypeStored() ||
+                    _cryptoProvider == null || !VerifySignature())
+            {
+                return ResponseStatus.RS_WRONG_LICENCE_KEY;
+            }
+            if (_licenceData.IsExpired())
+            {
+                return ResponseStatus.RS_LICENCE_EXPIRED;
+            }
+            if (_licenceData.GetOnlineCheckFlag())
+            {
+                ResponseMessage response = _httpClient.SendRequest(new CheckLicenceRequestMessage(
+                    new LicenceRequestInfo(_licenceData.GetStoredLicenceKey(), _productID, _versionID, _hostID)));
+                if (response == null)
+                {
+                    return ResponseStatus.RS_UNKNOWN_ERROR;
+                }
+                return response.GetStatus();
+            }
+            return ResponseStatus.RS_OK;
+        }
+
         public string GetHostID()
         {
             return _hostID;
