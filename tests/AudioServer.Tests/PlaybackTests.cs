@@ -98,22 +98,7 @@ namespace AudioServer.Tests
         }
 
         [Fact]
-        public void EndOfSongStartsTheNext()
-        {
-            using (TestServer s = new TestServer())
-            {
-                long a, b, seq = -1;
-                Client c = WithTwoSongs(s, 2, out a, out b);
-                Command(s, c, new Reprodukcija(tipKomande.TPP_REPRODUKCIJA_START, c.Sid), ref seq);
-                StatusServera st = s.NextStatus();
-                Assert.Equal(tipKomande.TPP_REPRODUKCIJA_SLEDECA, st.komanda);
-                Assert.Equal(b, st.idPesme);
-                Assert.Equal(stanjeReprodukcije.SR_REPRODUKOVANJE, st.stanje);
-            }
-        }
-
-        [Fact]
-        public void PauseAndSeekKeepTheRestOfTheSong()
+        public void EndOfSongStartsTheNextAfterPauseAndSeekKeepTheRest()
         {
             using (TestServer s = new TestServer())
             {
@@ -126,10 +111,13 @@ namespace AudioServer.Tests
                 Thread.Sleep(3500);
                 Command(s, c, new Reprodukcija(tipKomande.TPP_REPRODUKCIJA_START, c.Sid), ref seq);
                 Assert.Equal(a, Command(s, c, new Reprodukcija(tipKomande.TPP_REPRODUKCIJA_SINHRO, c.Sid), ref seq).idPesme);
-                Assert.Equal(b, s.NextStatus().idPesme);
+                StatusServera st = s.NextStatus();
+                Assert.Equal(tipKomande.TPP_REPRODUKCIJA_SLEDECA, st.komanda);
+                Assert.Equal(b, st.idPesme);
+                Assert.Equal(stanjeReprodukcije.SR_REPRODUKOVANJE, st.stanje);
 
                 // A seek to the very end keeps one second before the next song.
-                StatusServera st = Command(s, c, new PromenaReprodukcije(3, tipKomande.TPP_REPRODUKCIJA_SKOK, c.Sid), ref seq);
+                st = Command(s, c, new PromenaReprodukcije(3, tipKomande.TPP_REPRODUKCIJA_SKOK, c.Sid), ref seq);
                 Assert.Equal(3, st.pozicija);
                 st = s.NextStatus();
                 Assert.Equal(tipKomande.TPP_REPRODUKCIJA_SLEDECA, st.komanda);
