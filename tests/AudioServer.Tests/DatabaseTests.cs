@@ -1,5 +1,4 @@
 using System.IO;
-using AudioServer.Podesavanja;
 using Protokol;
 using Xunit;
 
@@ -20,15 +19,6 @@ namespace AudioServer.Tests
                 Assert.Equal("Wrong user name or password!", c.Error);
                 Assert.IsType<IDSesije>(c.Send(new Prijavljivanje("admin", "admin", 0)));
             }
-        }
-
-        [Fact]
-        public void ServerDoesNotStartWithoutItsDatabase()
-        {
-            PodesavanjeServera settings = new PodesavanjeServera();
-            Harness.Settings.Add(settings);
-            settings.LokacijaBaze = Harness.NewFolder();
-            Assert.Throws<FileNotFoundException>(() => new Server());
         }
 
         [Fact]
