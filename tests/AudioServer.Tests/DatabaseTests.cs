@@ -7,8 +7,6 @@ namespace AudioServer.Tests
     /// <summary>The jobs that use the database, through a server and a client over TCP.</summary>
     public class DatabaseTests
     {
-        static readonly byte[] Mp3 = { 0x49, 0x44, 0x33, 3, 0, 0, 0, 0, 0, 0, 1, 2, 3 };
-
         [Fact]
         public void LogIn()
         {
@@ -30,7 +28,7 @@ namespace AudioServer.Tests
                 Assert.Empty(c.List(tipKomande.TPP_BAZA));
                 Assert.Empty(c.List(tipKomande.TPP_LISTA));
                 Assert.Single(c.List(tipKomande.TPP_NALOZI));
-                long id = c.Upload("Song", "Artist", 100, Mp3);
+                long id = c.Upload("Song", "Artist", 100, Harness.Mp3);
                 Assert.Equal(new[] { id }, c.List(tipKomande.TPP_BAZA));
                 Assert.IsType<Odgovor>(c.Send(new IzmenaListe(true, id, -1, c.Sid)));
                 Assert.Equal(new[] { id }, c.List(tipKomande.TPP_LISTA));
@@ -70,10 +68,10 @@ namespace AudioServer.Tests
             using (TestServer s = new TestServer())
             using (Client c = s.Login())
             {
-                long id = c.Upload("Name", "Artist", 200, Mp3);
-                long other = c.Upload("Other", "Band", 100, Mp3);
+                long id = c.Upload("Name", "Artist", 200, Harness.Mp3);
+                long other = c.Upload("Other", "Band", 100, Harness.Mp3);
                 string file = Path.Combine(s.Folder, "Artist - Name.mp3");
-                Assert.Equal(Mp3, File.ReadAllBytes(file));
+                Assert.Equal(Harness.Mp3, File.ReadAllBytes(file));
 
                 Assert.IsType<Odgovor>(c.Send(new IzmenaPesme(id, "New", "Singer", c.Sid)));
                 Assert.Empty(c.FindSongs("Name", ""));
@@ -103,7 +101,7 @@ namespace AudioServer.Tests
             using (TestServer s = new TestServer())
             using (Client op = s.Login())
             {
-                long a = op.Upload("A", "X", 100, Mp3), b = op.Upload("B", "X", 100, Mp3), c = op.Upload("C", "X", 100, Mp3);
+                long a = op.Upload("A", "X", 100, Harness.Mp3), b = op.Upload("B", "X", 100, Harness.Mp3), c = op.Upload("C", "X", 100, Harness.Mp3);
                 Assert.IsType<Odgovor>(op.Send(new DodavanjeNaloga("user", "pw", 0, op.Sid)));
                 using (Client user = s.Login("user", "pw"))
                 {

@@ -17,6 +17,9 @@ namespace AudioServer.Tests
     {
         public static readonly string Root = FindRoot();
 
+        /// <summary>The bytes of a song file that clients upload.</summary>
+        public static readonly byte[] Mp3 = { 0x49, 0x44, 0x33, 3, 0, 0, 0, 0, 0, 0, 1, 2, 3 };
+
         // Under Mono, closing one handle to a registry key marks the key deleted for every other
         // handle, and a finalized PodesavanjeServera closes its handle: the settings objects that
         // tests make are kept for the whole run, as the server keeps its own.

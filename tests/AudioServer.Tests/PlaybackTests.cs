@@ -9,14 +9,12 @@ namespace AudioServer.Tests
     /// <summary>Playback, status, settings and sessions, through a server and a client.</summary>
     public class PlaybackTests
     {
-        static readonly byte[] Mp3 = { 0x49, 0x44, 0x33, 3, 0, 0, 0 };
-
         /// <summary>An operator with two songs of the given lengths in the playlist.</summary>
         static Client WithTwoSongs(TestServer s, short length, out long a, out long b)
         {
             Client c = s.Login();
-            a = c.Upload("A", "X", length, Mp3);
-            b = c.Upload("B", "X", length, Mp3);
+            a = c.Upload("A", "X", length, Harness.Mp3);
+            b = c.Upload("B", "X", length, Harness.Mp3);
             Assert.IsType<Odgovor>(c.Send(new IzmenaListe(true, a, -1, c.Sid)));
             Assert.IsType<Odgovor>(c.Send(new IzmenaListe(true, b, -1, c.Sid)));
             Assert.Equal(tipKomande.TPP_REPRODUKCIJA_TREN_PESMA, s.NextStatus().komanda);
