@@ -386,6 +386,8 @@ namespace AudioServer
 		{
 			nitOsluskivanja.Abort();
 			portOsluskivanja.Close();
+			nitReprodukcije.Abort();
+			this.tajmerReprodukcije.Enabled = false;
 			this.tajmerSesija.Enabled = false;
 			foreach(Sesija s in sesije.ToArray())
 			{

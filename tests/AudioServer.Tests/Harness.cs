@@ -141,7 +141,7 @@ namespace AudioServer.Tests
     /// <summary>A client speaking Protokol over TCP; answers are handed to it as to any Komande.</summary>
     class Client : AdapterServerKomandi, IDisposable
     {
-        public Socket Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        public Socket Socket;
         public long Sid;
         public string Error;
         public List<long> Ids = new List<long>();
@@ -150,7 +150,22 @@ namespace AudioServer.Tests
 
         public Client(int port)
         {
-            Socket.Connect(IPAddress.Loopback, port);
+            // The server calls Listen on its listener thread, so a freshly started server may
+            // refuse for a moment: the connect is tried again for up to five seconds.
+            for (int tries = 1; ; tries++)
+            {
+                Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                try
+                {
+                    Socket.Connect(IPAddress.Loopback, port);
+                    break;
+                }
+                catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionRefused && tries < 50)
+                {
+                    Socket.Close();
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
             Socket.ReceiveTimeout = 10000;
         }
 

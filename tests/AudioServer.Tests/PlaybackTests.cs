@@ -186,13 +186,17 @@ namespace AudioServer.Tests
         }
 
         [Fact]
-        public void StopDisconnectsEveryClient()
+        public void StopDisconnectsEveryClientAndEndsPlayback()
         {
             TestServer s = new TestServer();
             Client a = s.Login(), b = s.Login();
             s.Dispose();
             Assert.True(Disconnected(a));
             Assert.True(Disconnected(b));
+            // No playback thread is left to run a command handed on after the stop.
+            s.Server.IzvrsiKomanduReprodukcije(new komandaReprodukcije(tipKomande.TPP_REPRODUKCIJA_JACINA, 5));
+            Thread.Sleep(500);
+            Assert.Equal(100, s.Server.TrenutnoStanje(tipKomande.TPP_REPRODUKCIJA_SINHRO).jacinaZvuka);
         }
     }
 }
