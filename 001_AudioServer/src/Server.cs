@@ -377,7 +377,10 @@ namespace AudioServer
 		///</summary> 
 		public void ZatvoriSesiju(Sesija s)
 		{
-			sesije.Remove(s);
+			// Under the lock that the listener holds while it makes and adds a session, so a
+			// session whose client leaves at once is removed only after it has been added.
+			lock(sesije)
+				sesije.Remove(s);
 		}
 		///<summary>
 		///Metoda zatvara server

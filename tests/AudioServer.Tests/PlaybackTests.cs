@@ -175,6 +175,19 @@ namespace AudioServer.Tests
         }
 
         [Fact]
+        public void ClientsThatLeaveAtOnceLeaveTheListenerRunning()
+        {
+            // The backlog holds every connection, so a listener that has ended shows as an
+            // unanswered log in rather than a hanging connect.
+            using (TestServer s = new TestServer(600, 60))
+            {
+                for (int i = 0; i < 50; i++)
+                    new Client(s.Port).Dispose();
+                s.Login().Dispose();
+            }
+        }
+
+        [Fact]
         public void IdleSessionIsDisconnected()
         {
             using (TestServer s = new TestServer(5))
