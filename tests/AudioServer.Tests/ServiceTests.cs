@@ -24,7 +24,9 @@ namespace AudioServer.Tests
             si.EnvironmentVariables["MONO_REGISTRY_PATH"] = Harness.NewFolder();
             using (Process service = Process.Start(si))
             {
-                for (int i = 0; i < 100 && !File.Exists(lockFile); i++)
+                // mono-service catches SIGTERM only once OnStart has returned; a TERM before that
+                // ends it at once and leaves its lock file.
+                for (int i = 0; i < 300 && !CatchesSigterm(service.Id); i++)
                     Thread.Sleep(100);
                 Thread.Sleep(1000);
                 Assert.False(service.HasExited);
@@ -34,6 +36,14 @@ namespace AudioServer.Tests
                 Assert.True(service.WaitForExit(20000));
                 Assert.False(File.Exists(lockFile));
             }
+        }
+
+        static bool CatchesSigterm(int pid)
+        {
+            foreach (string line in File.ReadAllLines("/proc/" + pid + "/status"))
+                if (line.StartsWith("SigCgt:"))
+                    return (Convert.ToUInt64(line.Substring(7).Trim(), 16) & (1UL << 14)) != 0;
+            return false;
         }
 
         [Fact]
