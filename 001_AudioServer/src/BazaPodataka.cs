@@ -97,7 +97,7 @@ namespace AudioServer
                 cmd.Parameters.AddWithValue("@UserName", n.KorisnickoIme);
                 cmd.Parameters.AddWithValue("@Password", n.Sifra);
                 cmd.Parameters.AddWithValue("@AccessLevel", n.NivoOvlascenja);
-                cmd.Parameters.AddWithValue("@Modified", DateTime.Now.ToString());
+                cmd.Parameters.AddWithValue("@Modified", DateTime.Now);
         
                 try
                 {
@@ -122,7 +122,7 @@ namespace AudioServer
                 // Dodaj parametre naloga.
                 cmd.Parameters.AddWithValue("@UserName", ni);
                 cmd.Parameters.AddWithValue("@AccessLevel", nn);
-                cmd.Parameters.AddWithValue("@Modified", DateTime.Now.ToString());
+                cmd.Parameters.AddWithValue("@Modified", DateTime.Now);
                 cmd.Parameters.AddWithValue("@ID", id);
         
                 try
@@ -230,7 +230,7 @@ namespace AudioServer
                 cmd.Parameters.AddWithValue("@Name", p.Naziv);
                 cmd.Parameters.AddWithValue("@Location", p.Lokacija);
                 cmd.Parameters.AddWithValue("@Duration", p.Duzina);
-                cmd.Parameters.AddWithValue("@Modified", DateTime.Now.ToString());
+                cmd.Parameters.AddWithValue("@Modified", DateTime.Now);
         
                 try
                 {
@@ -259,7 +259,7 @@ namespace AudioServer
                 // Dodaj parametre pesme.
                 cmd.Parameters.AddWithValue("@Artist", ni);
                 cmd.Parameters.AddWithValue("@Name", nn);
-                cmd.Parameters.AddWithValue("@Modified", DateTime.Now.ToString());
+                cmd.Parameters.AddWithValue("@Modified", DateTime.Now);
                 cmd.Parameters.AddWithValue("@ID", id);
         
                 try

@@ -139,7 +139,7 @@ namespace AudioServer
                 // When the list is full the oldest song is dropped, but never the current one:
                 // index 0 goes if it is not current, otherwise index 1. The target position shifts
                 // to match.
-                if (lista.Count == maksimalnaDuzina)
+                if (lista.Count >= maksimalnaDuzina)
                 {
                     if (trenutnaPozicija != 0)
                     {

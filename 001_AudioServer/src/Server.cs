@@ -357,6 +357,9 @@ namespace AudioServer
 					if (preostalo == 0)
 						preostalo++;
 					this.tajmerReprodukcije.Interval = preostalo * 1000;
+					// The seek plays from the new position, also when paused.
+					this.stanje = Protokol.stanjeReprodukcije.SR_REPRODUKOVANJE;
+					this.tajmerReprodukcije.Enabled = true;
 				}
 			}
 		}

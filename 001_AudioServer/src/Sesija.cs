@@ -61,13 +61,13 @@ namespace AudioServer
             // Postavi preostalo vreme prema postavkama sistema.
             preostaloVreme = server.Podesavanja.VremeSesije;
         
-            // Stvori nit za obradu komandi od strane sesije.
-            nit = new Thread(new ThreadStart(this.ObradaKomandi));
-            nit.Start();
-        
             // Stvori soket za prenos obavestenja o stanju (povezani, UDP).
             portStanja = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             portStanja.Connect(new IPEndPoint(((IPEndPoint) soket.RemoteEndPoint).Address, (int) server.Podesavanja.PortStanja));
+        
+            // Stvori nit za obradu komandi od strane sesije.
+            nit = new Thread(new ThreadStart(this.ObradaKomandi));
+            nit.Start();
         }
 
         /** Obrada komandi. */
@@ -295,6 +295,9 @@ namespace AudioServer
     
             // Kreiranje naziva fajla. Format: izvodjac - ime.mp3 (podrazumevan format mp3).
             string fnaziv = Path.Combine(server.Podesavanja.LokacijaBaze, NazivFajla(izv + " - " + ime + ".mp3"));
+            // Fajl postojece pesme se ne prepisuje: nova dobija redni broj u nazivu.
+            for (int n = 1; File.Exists(fnaziv); n++)
+                fnaziv = Path.Combine(server.Podesavanja.LokacijaBaze, NazivFajla(izv + " - " + ime + " (" + n + ").mp3"));
     
             // Posalji odgovor da je prijem pesme otpoceo.
             Protokol.Komanda poc = new Protokol.PocetakPrenosaPesme(sid);
@@ -439,7 +442,11 @@ namespace AudioServer
             // Izvrsi odgovarajucu akciju.
             if (ns.Length != 0)
             {
-                // Korisnik zeli promeniti sifru.
+                // Korisnik zeli promeniti sifru. Tudju sifru menja samo operater.
+                if (id != korisnik && !ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
+                {
+                    return;
+                }
                 if (server.Baza.PromeniSifru(id, ns))
                 {
                     kom = new Protokol.Odgovor(sid);
@@ -448,7 +455,12 @@ namespace AudioServer
                 {
                     kom = new Protokol.Greska("Cannot change password!", sid);
                 }
-                kom.Posalji(soket);
+                // Jedan odgovor po komandi: operateru se odgovara tek posle izmene parametara.
+                if (kom is Protokol.Greska || nivoOvlascenja < (int) Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN)
+                {
+                    kom.Posalji(soket);
+                    return;
+                }
             }
 
             // Proveri da li korisnik ima ovlascenja za promenu parametara.

@@ -32,7 +32,10 @@ namespace AudioServer.Podesavanja {
         /// The key is released only when the finalizer runs, not deterministically.
         /// </summary>
         ~PodesavanjeServera() {
-            registriKljuc.Close();
+            // The key is null when the constructor could not open it.
+            if (registriKljuc != null) {
+                registriKljuc.Close();
+            }
         }
         #endregion
 

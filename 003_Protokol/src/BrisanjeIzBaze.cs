@@ -33,7 +33,7 @@ namespace Protokol
 		public override void Primi(Socket s)
 		{
 			byte[] b = new byte[4];
-			s.Receive(b);
+			PrimiSve(s, b);
 			id = BitConverter.ToInt32(b, 0);
 		}
 	}

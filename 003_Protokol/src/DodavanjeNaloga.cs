@@ -91,7 +91,7 @@ namespace Protokol
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
 			//primanje bajtova
-			s.Receive(b);
+			PrimiSve(s, b);
 			//dodatna stavka za prenos == 12 bajtova
 			this.nivo=BitConverter.ToInt32(b, 0);
 			int vimeni=BitConverter.ToInt32(b, 4);

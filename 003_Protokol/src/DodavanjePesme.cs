@@ -83,7 +83,7 @@ namespace Protokol
 		{
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 			this.duzina=BitConverter.ToInt16(b, 0);
 			this.velicinaDatoteke=BitConverter.ToInt32(b, 2);
 			int vnaziva=BitConverter.ToInt32(b, 6);

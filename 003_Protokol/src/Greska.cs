@@ -51,7 +51,7 @@ namespace Protokol
 		{
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 			int vel=BitConverter.ToInt32(b, 0);
 			poruka=Encoding.UTF8.GetString(b, 4, vel);
 		}

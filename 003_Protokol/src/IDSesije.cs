@@ -45,7 +45,7 @@ namespace Protokol
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			sesija = BitConverter.ToInt32(b, 0);
 			idKorisnika = BitConverter.ToInt32(b, 4);

@@ -47,7 +47,7 @@ namespace Protokol
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			idPesme = BitConverter.ToInt32(b, 0);
 			pozicija = BitConverter.ToInt32(b, 4);

@@ -58,7 +58,7 @@ namespace Protokol
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			id = BitConverter.ToInt32(b, 0);
 			noviNivo = BitConverter.ToInt16(b, 4);

@@ -86,10 +86,10 @@ namespace Protokol
 		{
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			this.id=BitConverter.ToInt32(b, 0);
-			int velNaziv=BitConverter.ToInt16(b, 4);
+			int velNaziv=BitConverter.ToInt32(b, 4);
 			int velIzv=BitConverter.ToInt32(b, 8);
 			this.noviNaziv=Encoding.UTF8.GetString(b, 12, velNaziv);
 			this.noviIzvodjac=Encoding.UTF8.GetString(b, 12+velNaziv, velIzv);

@@ -46,7 +46,7 @@ namespace Protokol
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			idPesme = BitConverter.ToInt32(b, 0);
 			staraPozicija = BitConverter.ToInt32(b, 4);

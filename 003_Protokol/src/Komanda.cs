@@ -91,6 +91,24 @@ namespace Protokol
 		}
 
 		/// <summary>
+		/// metoda koja prima tacno onoliko bajtova koliko niz prima, jer tok moze stici u vise delova
+		/// </summary>
+		/// <param name="s">soket opsluzioca konekcije</param>
+		/// <param name="b">niz koji se popunjava</param>
+		internal static void PrimiSve(Socket s, byte []b)
+		{
+			for(int primljeno=0; primljeno<b.Length; )
+			{
+				int p=s.Receive(b, primljeno, b.Length-primljeno, SocketFlags.None);
+				if(p==0)
+				{
+					throw new System.IO.IOException("Veza je prekinuta.");
+				}
+				primljeno+=p;
+			}
+		}
+
+		/// <summary>
 		/// svojstvo koje vraca upakvane parametre
 		/// </summary>
 		public virtual ArrayList Parametri

@@ -77,11 +77,11 @@ namespace Protokol
 		{
 			//velicina parametra
 			byte []b=new byte[sizeof(int)];
-			s.Receive(b);
+			Komanda.PrimiSve(s, b);
 			int buffLen=BitConverter.ToInt32(b, 0);
 			byte []p=new byte[buffLen];
 
-			s.Receive(p);
+			Komanda.PrimiSve(s, p);
 			this.nivoOvlascenja=BitConverter.ToInt32(p, 0);
 			int vime=BitConverter.ToInt32(p, 4);
 			this.korisnickoIme=Encoding.UTF8.GetString(p, 8, vime);

@@ -52,13 +52,13 @@ namespace Protokol
 		{
 			byte[] b0 = new byte[4];
 
-			s.Receive(b0);
+			Komanda.PrimiSve(s, b0);
 
 			int len = BitConverter.ToInt32(b0, 0);
 
 			byte[] b = new byte[len];
 
-			s.Receive(b);
+			Komanda.PrimiSve(s, b);
 
 			int nl = BitConverter.ToInt32(b, 0);
 			int il = BitConverter.ToInt32(b, 4);

@@ -90,11 +90,11 @@ namespace Protokol
 			//koliki je to objekat
 			//kako bih znao duzinu buffera
 			byte []b=new byte[sizeof(int)];
-			s.Receive(b);
+			Komanda.PrimiSve(s, b);
 			int buffLen=BitConverter.ToInt32(b, 0);
 			b=new byte[buffLen];
 
-			s.Receive(b);
+			Komanda.PrimiSve(s, b);
 			this.id=BitConverter.ToInt32(b, 0);
 			long vr=BitConverter.ToInt64(b, 4);
 			this.vreme=new DateTime(vr);

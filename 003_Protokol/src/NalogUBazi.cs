@@ -91,11 +91,11 @@ namespace Protokol
 		public override void Primi(Socket s)
 		{
 			byte []b=new byte[sizeof(int)];
-			s.Receive(b);
+			Komanda.PrimiSve(s, b);
 			int buffLen=BitConverter.ToInt32(b, 0);
 			byte []p=new byte[buffLen];
 
-			s.Receive(p);
+			Komanda.PrimiSve(s, p);
 			this.id=BitConverter.ToInt32(p, 0);
 			this.ovlascenja=BitConverter.ToInt32(p, 4);
 			long vr=BitConverter.ToInt64(p, 8);

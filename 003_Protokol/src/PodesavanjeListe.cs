@@ -88,7 +88,7 @@ namespace Protokol
 		{
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
-			s.Receive(b);//primanje bajtova
+			PrimiSve(s, b);//primanje bajtova
 			this.ponavljanjeListe=BitConverter.ToBoolean(b, 0);
 			this.slucajanIzbor=BitConverter.ToBoolean(b, 1);
 			this.duplikatiPesama=BitConverter.ToInt32(b, 2);

@@ -46,7 +46,7 @@ namespace Protokol
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			vremeSesije = BitConverter.ToInt16(b, 0);
 			brojSesija = BitConverter.ToInt16(b, 2);

@@ -75,7 +75,7 @@ namespace Protokol
 		{
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 			nalozi=BitConverter.ToBoolean(b, 0);
 			brojParametara=BitConverter.ToInt16(b, 1);
 
@@ -98,9 +98,9 @@ namespace Protokol
 		/// parametara ovog objekta komande
 		/// </summary>
 		/// <param name="pod">parametar koji se dodaje u poruku</param>
-		public new virtual void Upakuj(Parametar pod)
+		public override void Upakuj(Parametar pod)
 		{
-			if(this.brojParametara>1)
+			if(this.brojParametara>=1)
 			{
 				return;
 			}

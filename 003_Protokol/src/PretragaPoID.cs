@@ -41,7 +41,7 @@ namespace Protokol
 		public override void Primi(Socket s)
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			nalog = BitConverter.ToBoolean(b, 0);
 			id = BitConverter.ToInt32(b, 1);

@@ -49,7 +49,7 @@ namespace Protokol
 		public override void Primi(Socket s)
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			int cl = BitConverter.ToInt32(b, 0);
 			int sl = BitConverter.ToInt32(b, 4);

@@ -63,7 +63,7 @@ namespace Protokol
 		{
 			byte []b=new byte[zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
-			s.Receive(b);
+			PrimiSve(s, b);
 			vrednost=BitConverter.ToInt32(b, 0);
 		}
 

@@ -82,7 +82,7 @@ namespace Protokol
 		{
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 			
-			s.Receive(b);
+			PrimiSve(s, b);
 			nalozi=BitConverter.ToBoolean(b, 0);
 			brojParametara=BitConverter.ToInt16(b, 1);
 

@@ -44,7 +44,7 @@ namespace Protokol
 		public override void Primi(Socket s)
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
-			s.Receive(b);
+			PrimiSve(s, b);
 		
 			nalozi = BitConverter.ToBoolean(b, 0);
 			brojParametara = BitConverter.ToInt16(b, 1);
@@ -63,9 +63,9 @@ namespace Protokol
 			}
 		}
 
-		public virtual void Upakuj(Parametar pod)
+		public override void Upakuj(Parametar pod)
 		{
-			if (brojParametara <= 1)
+			if (brojParametara < 1)
 				base.Upakuj(pod);
 		}
 	}

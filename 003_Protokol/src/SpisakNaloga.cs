@@ -76,7 +76,7 @@ namespace Protokol
 			byte []b=new byte[this.zaglavlje.duzina-ZaglavljeKomande.duzinaZaglavlja];
 
 			//primanje bajtova
-			s.Receive(b);
+			PrimiSve(s, b);
 
 			this.brojParametara=BitConverter.ToInt16(b, 0);
 

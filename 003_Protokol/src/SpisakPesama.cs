@@ -38,7 +38,7 @@ namespace Protokol
 		public override void Primi(Socket s)
 		{
 			byte[] b = new byte[zaglavlje.duzina - 18];
-			s.Receive(b);
+			PrimiSve(s, b);
 			brojParametara = BitConverter.ToInt16(b, 0);
 
 			for (int i = 0; i < brojParametara; i++)

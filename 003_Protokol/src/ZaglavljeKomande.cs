@@ -65,7 +65,7 @@ namespace Protokol
 			byte []b=new byte[ZaglavljeKomande.duzinaZaglavlja];
 
 			//primanje i pretvaranje bajtova u odgovarajuci tip, stavljanje na mesto
-			s.Receive(b);
+			Komanda.PrimiSve(s, b);
 			this.potpis=BitConverter.ToInt32(b, 0);
 			this.verzija=b[4];
 			this.podverzija=b[5];

@@ -41,7 +41,9 @@ namespace AudioServer.Tests
             using (TestServer s = new TestServer())
             using (Client c = s.Login())
             {
-                Assert.IsType<Odgovor>(c.Send(new DodavanjeNaloga("user", "pw", 0, c.Sid)));
+                // An account whose message arrives in pieces is added whole.
+                Assert.IsType<Odgovor>(c.SendInPieces(new DodavanjeNaloga("user", "pw", 0, c.Sid)));
+                s.Login("user", "pw").Dispose();
                 long id = Assert.Single(c.FindAccounts("use", -1));
                 Assert.Empty(c.FindAccounts("use", 1));
                 Assert.Single(c.FindAccounts("adm", 1));
@@ -52,13 +54,14 @@ namespace AudioServer.Tests
                 Assert.Equal("user2", ((NalogUBazi)c.Found).KorisnickoIme);
                 Assert.Equal(1, ((NalogUBazi)c.Found).NivoOvlascenja);
 
-                // A new password is answered first, then the name and level.
-                Assert.IsType<Odgovor>(c.Send(new IzmenaNaloga(id, "user2", "pw2", 1, c.Sid)));
-                Assert.IsType<Odgovor>(c.Receive());
-                s.Login("user2", "pw2").Dispose();
+                // A new password with a new name and level gets one answer.
+                Assert.IsType<Odgovor>(c.Send(new IzmenaNaloga(id, "user3", "pw2", 1, c.Sid)));
+                Assert.IsType<RezultatPretrageID>(c.Send(new PretragaPoID(true, id, c.Sid)));
+                Assert.Equal("user3", ((NalogUBazi)c.Found).KorisnickoIme);
+                s.Login("user3", "pw2").Dispose();
 
                 Assert.IsType<Odgovor>(c.Send(new BrisanjeIzBaze(id, true, c.Sid)));
-                Assert.IsType<Greska>(new Client(s.Port).Send(new Prijavljivanje("user2", "pw2", 0)));
+                Assert.IsType<Greska>(new Client(s.Port).Send(new Prijavljivanje("user3", "pw2", 0)));
             }
         }
 
@@ -75,8 +78,15 @@ namespace AudioServer.Tests
 
                 Assert.IsType<Odgovor>(c.Send(new IzmenaPesme(id, "New", "Singer", c.Sid)));
                 Assert.Empty(c.FindSongs("Name", ""));
-                Assert.Equal(new[] { id }, c.FindSongs("ew", "Sing"));
-                Assert.Equal(2, c.FindSongs("", "").Count);
+                Assert.Equal(new[] { id }, c.FindSongs("ew", "Sing", true));
+
+                // A new song of the old name and artist, its message in pieces, leaves the
+                // renamed song's file as it is.
+                Assert.IsType<PocetakPrenosaPesme>(c.SendInPieces(new DodavanjePesme("Name", "Artist", 10, 3, c.Sid)));
+                c.Socket.Send(new byte[] { 1, 2, 3 });
+                long again = Assert.Single(c.FindSongs("Name", "Artist"));
+                Assert.Equal(Harness.Mp3, File.ReadAllBytes(file));
+                Assert.Equal(3, c.FindSongs("", "").Count);
                 c.Send(new PretragaPoID(false, id, c.Sid));
                 PesmaUBazi p = (PesmaUBazi)c.Found;
                 Assert.Equal("New", p.Naziv);
@@ -91,7 +101,7 @@ namespace AudioServer.Tests
                 Assert.IsType<Odgovor>(c.Send(new IzmenaListe(false, id, 1, c.Sid)));
                 Assert.IsType<Odgovor>(c.Send(new BrisanjeIzBaze(id, false, c.Sid)));
                 Assert.False(File.Exists(file));
-                Assert.Equal(new[] { other }, c.List(tipKomande.TPP_BAZA));
+                Assert.Equal(new[] { again, other }, c.List(tipKomande.TPP_BAZA));
             }
         }
 
@@ -141,6 +151,10 @@ namespace AudioServer.Tests
                     user.AssertRefused(new BrisanjeIzBaze(0, true, user.Sid));
                     user.AssertRefused(new IzmenaPesme(0, "a", "b", user.Sid));
                     user.AssertRefused(new DodavanjePesme("a", "b", 1, 1, user.Sid));
+                    user.AssertRefused(new IzmenaNaloga(1, "admin", "taken", 1, user.Sid));
+                    // A plain user changes the own password, with one answer.
+                    long own = Assert.Single(op.FindAccounts("user", 0));
+                    Assert.IsType<Odgovor>(user.Send(new IzmenaNaloga(own, "user", "pw2", 0, user.Sid)));
                     Assert.Equal(2, user.List(tipKomande.TPP_NALOZI).Count);
                 }
             }

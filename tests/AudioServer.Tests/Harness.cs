@@ -84,6 +84,41 @@ namespace AudioServer.Tests
             }
         }
 
+        /// <summary>Two connected loopback sockets.</summary>
+        public static Socket[] Pair()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Socket a = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            a.Connect(l.LocalEndpoint);
+            Socket b = l.AcceptSocket();
+            l.Stop();
+            return new[] { a, b };
+        }
+
+        /// <summary>The bytes that send writes to a socket.</summary>
+        public static byte[] Bytes(Action<Socket> send)
+        {
+            Socket[] pair = Pair();
+            send(pair[0]);
+            pair[0].Close();
+            MemoryStream m = new MemoryStream();
+            byte[] buffer = new byte[4096];
+            for (int n; (n = pair[1].Receive(buffer)) > 0; )
+                m.Write(buffer, 0, n);
+            pair[1].Close();
+            return m.ToArray();
+        }
+
+        /// <summary>Sends bytes as a slow link delivers them: all but the last at once, the last a
+        /// moment later.</summary>
+        public static void SendInPieces(Socket s, byte[] bytes)
+        {
+            s.Send(bytes, bytes.Length - 1, SocketFlags.None);
+            System.Threading.Thread.Sleep(300);
+            s.Send(bytes, bytes.Length - 1, 1, SocketFlags.None);
+        }
+
         /// <summary>A folder holding database.mdb made from the shipped schema.</summary>
         public static string NewDatabase()
         {
@@ -186,17 +221,24 @@ namespace AudioServer.Tests
             return Receive();
         }
 
+        /// <summary>Sends a command whose last byte comes a moment after the rest.</summary>
+        public Komanda SendInPieces(Komanda k)
+        {
+            Harness.SendInPieces(Socket, Harness.Bytes(k.Posalji));
+            return Receive();
+        }
+
         public List<long> List(tipKomande t)
         {
             Send(new PregledSpiska(t, Sid));
             return Ids;
         }
 
-        public List<long> FindSongs(string name, string artist)
+        public List<long> FindSongs(string name, string artist, bool inPieces = false)
         {
             Pretraga p = new Pretraga(false, Sid);
             p.Upakuj(new KriterijumPretragePesama(name, artist));
-            Assert.IsType<RezultatPretrage>(Send(p));
+            Assert.IsType<RezultatPretrage>(inPieces ? SendInPieces(p) : Send(p));
             return Ids;
         }
 

@@ -73,6 +73,8 @@ namespace AudioServer.Tests
             Assert.Equal(0, l.TrenutnaPozicija);
             l.PromeniPoziciju(2, 0);
             Assert.Equal(3, l.TrenutnaPesma.ID);
+            l.PromeniPoziciju(0, 1);
+            Assert.Equal(3, l.TrenutnaPesma.ID);
             l.TrenutnaPozicija = 9;
             Assert.Equal(3, l.TrenutnaPesma.ID);
         }

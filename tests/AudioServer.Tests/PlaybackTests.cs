@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using AudioServer.Podesavanja;
@@ -120,6 +122,14 @@ namespace AudioServer.Tests
                 st = s.NextStatus();
                 Assert.Equal(tipKomande.TPP_REPRODUKCIJA_SLEDECA, st.komanda);
                 Assert.Equal(a, st.idPesme);
+
+                // A seek while paused plays from there, and the song ends after the rest.
+                Command(s, c, new Reprodukcija(tipKomande.TPP_REPRODUKCIJA_PAUZA, c.Sid), ref seq);
+                st = Command(s, c, new PromenaReprodukcije(2, tipKomande.TPP_REPRODUKCIJA_SKOK, c.Sid), ref seq);
+                Assert.Equal(stanjeReprodukcije.SR_REPRODUKOVANJE, st.stanje);
+                st = s.NextStatus();
+                Assert.Equal(tipKomande.TPP_REPRODUKCIJA_SLEDECA, st.komanda);
+                Assert.Equal(b, st.idPesme);
             }
         }
 
@@ -129,7 +139,7 @@ namespace AudioServer.Tests
             using (TestServer s = new TestServer())
             using (Client c = s.Login())
             {
-                Assert.IsType<Odgovor>(c.Send(new PodesavanjeListe(false, true, 3, 7, c.Sid)));
+                Assert.IsType<Odgovor>(c.SendInPieces(new PodesavanjeListe(false, true, 3, 7, c.Sid)));
                 Assert.IsType<Odgovor>(c.Send(new PodesavanjeListe(true, false, -1, 4, c.Sid)));
                 Assert.IsType<PodesavanjeListe>(c.Send(new PregledPodesavanja(true, c.Sid)));
                 Assert.Equal(new object[] { true, false, 3, 7 }, c.Settings);
@@ -142,6 +152,19 @@ namespace AudioServer.Tests
                 Assert.Equal(30, saved.VremeSesije);
                 Assert.Equal(4, saved.MakismalnoSesija);
             }
+        }
+
+        [Fact]
+        public void ServerWhoseSettingsCannotBeOpenedLeavesTheProcessRunning()
+        {
+            // A file where Mono's registry folder should be: the settings key cannot be made, as
+            // on Windows without the rights. The server is started in a process of its own.
+            string blocked = Path.Combine(Harness.NewFolder(), "registry");
+            File.WriteAllText(blocked, "");
+            string output = Harness.Run("csharp", "-r:AudioServer.exe", AppDomain.CurrentDomain.BaseDirectory,
+                "try { new AudioServer.Server(); } catch (Exception e) { print(e.GetType()); } GC.Collect(); GC.WaitForPendingFinalizers(); print(\"finalized\");",
+                "MONO_REGISTRY_PATH", blocked);
+            Assert.Equal("System.IO.IOException\nfinalized\n", output);
         }
 
         [Fact]
