@@ -123,7 +123,7 @@ namespace AudioServer.Tests
         public static string NewDatabase()
         {
             string folder = NewFolder();
-            Run("sqlite3", "database.mdb", folder, File.ReadAllText(Path.Combine(Root, "001_AudioServer", "schema.sql")));
+            Run("sqlite3", "database.mdb", folder, File.ReadAllText(Path.Combine(Root, "AudioServer", "schema.sql")));
             return folder;
         }
     }
