@@ -53,7 +53,7 @@ namespace AudioServer
         /// duplikati and duzina match ListaPesama.Duplikati and MaksimalnaDuzina, whose setters
         /// ignore values below 0 and below 5.
         /// </summary>
-        public virtual void PodesavanjeListe(bool ponvaljanje, bool slIzbor, int duplikati, int duzina) { }
+        public virtual void PodesavanjeListe(bool ponavljanje, bool slIzbor, int duplikati, int duzina) { }
 
         public virtual void PodesavanjeSistema(short vrSesije, short brSesija) { }
 

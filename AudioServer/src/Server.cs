@@ -60,7 +60,7 @@ namespace AudioServer
 			portOsluskivanja = new Socket(AddressFamily.InterNetwork, SocketType.Stream,ProtocolType.Tcp);
 			portOsluskivanja.Bind(me);
 			//Inicijalizacija sesija
-			sesije=new System.Collections.ArrayList((int)podesavanja.MakismalnoSesija);
+			sesije=new System.Collections.ArrayList((int)podesavanja.MaksimalnoSesija);
 			//Pokretanje niti za oslkuskivanje na zadatom portu
 			nitOsluskivanja = new System.Threading.Thread(new ThreadStart(Osluskivanje));
 			nitOsluskivanja.Start();
@@ -88,13 +88,13 @@ namespace AudioServer
 		{
 			// The backlog equals the session limit; connections accepted beyond the limit are
 			// closed at once.
-			portOsluskivanja.Listen((int)podesavanja.MakismalnoSesija);
+			portOsluskivanja.Listen((int)podesavanja.MaksimalnoSesija);
 			while(true)
 			{
 				Socket s=portOsluskivanja.Accept();
 				lock(sesije)
 				{
-					if(sesije.Count<this.podesavanja.MakismalnoSesija)
+					if(sesije.Count<this.podesavanja.MaksimalnoSesija)
 						sesije.Add(new Sesija(s,this));
 					else
 						s.Close();

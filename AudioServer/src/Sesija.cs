@@ -514,7 +514,7 @@ namespace AudioServer
             odg.Posalji(soket);
         }  // PromenaReprodukcije().
 
-        override public void PodesavanjeListe(bool ponvaljanje, bool slIzbor, int duplikati, int duzina)
+        override public void PodesavanjeListe(bool ponavljanje, bool slIzbor, int duplikati, int duzina)
         {
             // Proveri da li korisnik ima ovlascenja.
             if (!ProveriOvlascenja(Protokol.nivoOvlascenjaKorisnika.NOK_ADMIN))
@@ -522,7 +522,7 @@ namespace AudioServer
                 return;
             }
         
-            server.Lista.Ponavljanje = ponvaljanje;
+            server.Lista.Ponavljanje = ponavljanje;
             server.Lista.SlucajanIzbor = slIzbor;
             server.Lista.Duplikati = duplikati;
             server.Lista.MaksimalnaDuzina = duzina;
@@ -530,7 +530,7 @@ namespace AudioServer
             // Posalji odgovor.
             Protokol.Komanda odg = new Protokol.Odgovor(sid);
             odg.Posalji(soket);
-        }  // PodesavanjaListe().
+        }  // PodesavanjeListe().
 
         override public void PodesavanjeSistema(short vrSesije, short brSesija)
         {
@@ -541,7 +541,7 @@ namespace AudioServer
             }
         
             server.Podesavanja.VremeSesije = vrSesije;
-            server.Podesavanja.MakismalnoSesija = brSesija;
+            server.Podesavanja.MaksimalnoSesija = brSesija;
         
             // Posalji odgovor.
             Protokol.Komanda odg = new Protokol.Odgovor(sid);
@@ -557,7 +557,7 @@ namespace AudioServer
             }
             else
             {
-                kom = new Protokol.PodesavanjeSistema(server.Podesavanja.VremeSesije, server.Podesavanja.MakismalnoSesija, sid);
+                kom = new Protokol.PodesavanjeSistema(server.Podesavanja.VremeSesije, server.Podesavanja.MaksimalnoSesija, sid);
             }
             kom.Posalji(soket);
         }  // PregledPodesavanja().

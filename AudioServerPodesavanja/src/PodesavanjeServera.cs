@@ -10,7 +10,7 @@ namespace AudioServer.Podesavanja {
         #region  Promenljive
         private UInt16 portOsluskivanja;
         private UInt16 portStanja;
-        private Int16 makismalnoSesija;
+        private Int16 maksimalnoSesija;
         private Int16 vremeSesije;
         private String lokacijaBaze;
         private RegistryKey registriKljuc;
@@ -23,7 +23,7 @@ namespace AudioServer.Podesavanja {
             // cast is unchecked, so an out-of-range stored number wraps silently.
             portOsluskivanja = (UInt16)((Int32)registriKljuc.GetValue("ListeningPort", 50597));
             portStanja = (UInt16)((Int32)registriKljuc.GetValue("ServerStatePort", 50598));
-            makismalnoSesija = (Int16)((Int32)registriKljuc.GetValue("MaxNumberOfSessions", 10));
+            maksimalnoSesija = (Int16)((Int32)registriKljuc.GetValue("MaxNumberOfSessions", 10));
             vremeSesije = (Int16)((Int32)registriKljuc.GetValue("IdleSessionTime", 600));
             // Defaults to the working directory at construction time when no location is stored.
             lokacijaBaze = (String)(registriKljuc.GetValue("DatabaseLocation", Environment.CurrentDirectory));
@@ -65,14 +65,14 @@ namespace AudioServer.Podesavanja {
                 registriKljuc.SetValue("ServerStatePort", (Int32)portStanja);
             }
         }
-        public Int16 MakismalnoSesija {
+        public Int16 MaksimalnoSesija {
             get {
-                return makismalnoSesija;
+                return maksimalnoSesija;
             }
 
             set {
-                makismalnoSesija = value;
-                registriKljuc.SetValue("MaxNumberOfSessions", (Int32)makismalnoSesija);
+                maksimalnoSesija = value;
+                registriKljuc.SetValue("MaxNumberOfSessions", (Int32)maksimalnoSesija);
             }
         }
         public Int16 VremeSesije {

@@ -30,7 +30,7 @@ namespace Protokol
 
 		void Reprodukcija(tipKomande kom);
 		void PromenaReprodukcije(tipKomande t, int vr);
-		void PodesavanjeListe(bool ponvaljanje, bool slIzbor, int duplikati, int duzina);
+		void PodesavanjeListe(bool ponavljanje, bool slIzbor, int duplikati, int duzina);
 		void PodesavanjeSistema(short vrSesije, short brSesija);
 		void PregledPodesavanja(bool lst);
 

@@ -148,7 +148,7 @@ namespace AudioServer.Tests
             settings.PortOsluskivanja = (ushort)Port;
             settings.PortStanja = (ushort)statePort;
             settings.VremeSesije = idleSessionTime;
-            settings.MakismalnoSesija = maxSessions;
+            settings.MaksimalnoSesija = maxSessions;
             Server = new Server();
         }
 
@@ -273,7 +273,7 @@ namespace AudioServer.Tests
         public override void SpisakNaloga(long id, DateTime vr) { Ids.Add(id); }
         public override void RezultatPretrage(bool n, long id, DateTime vr) { Ids.Add(id); }
         public override void RezultatPretragePoID(bool n, object rez) { Found = rez; }
-        public override void PodesavanjeListe(bool ponvaljanje, bool slIzbor, int duplikati, int duzina) { Settings = new object[] { ponvaljanje, slIzbor, duplikati, duzina }; }
+        public override void PodesavanjeListe(bool ponavljanje, bool slIzbor, int duplikati, int duzina) { Settings = new object[] { ponavljanje, slIzbor, duplikati, duzina }; }
         public override void PodesavanjeSistema(short vrSesije, short brSesija) { Settings = new object[] { vrSesije, brSesija }; }
 
         public void Dispose()

@@ -150,7 +150,7 @@ namespace AudioServer.Tests
                 PodesavanjeServera saved = new PodesavanjeServera();
                 Harness.Settings.Add(saved);
                 Assert.Equal(30, saved.VremeSesije);
-                Assert.Equal(4, saved.MakismalnoSesija);
+                Assert.Equal(4, saved.MaksimalnoSesija);
             }
         }
 
