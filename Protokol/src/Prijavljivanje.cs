@@ -48,7 +48,7 @@ namespace Protokol
 
 		public override void Primi(Socket s)
 		{
-			byte[] b = new byte[zaglavlje.duzina - 18];
+			byte[] b = new byte[zaglavlje.duzina - ZaglavljeKomande.duzinaZaglavlja];
 			PrimiSve(s, b);
 
 			int cl = BitConverter.ToInt32(b, 0);
