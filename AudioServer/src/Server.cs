@@ -55,12 +55,12 @@ namespace AudioServer
 			lista = new ListaPesama();
 			baza = new BazaPodataka(podesavanja.LokacijaBaze);
 			//Inicijalizovanje socketa
-			IPEndPoint me = new IPEndPoint(IPAddress.Any, (int)podesavanja.PortOsluskivanja);
+			IPEndPoint me = new IPEndPoint(IPAddress.Any, podesavanja.PortOsluskivanja);
 			me.Create(new SocketAddress(AddressFamily.InterNetwork));
 			portOsluskivanja = new Socket(AddressFamily.InterNetwork, SocketType.Stream,ProtocolType.Tcp);
 			portOsluskivanja.Bind(me);
 			//Inicijalizacija sesija
-			sesije=new System.Collections.ArrayList((int)podesavanja.MaksimalnoSesija);
+			sesije=new System.Collections.ArrayList(podesavanja.MaksimalnoSesija);
 			//Pokretanje niti za oslkuskivanje na zadatom portu
 			nitOsluskivanja = new System.Threading.Thread(new ThreadStart(Osluskivanje));
 			nitOsluskivanja.Start();
@@ -88,7 +88,7 @@ namespace AudioServer
 		{
 			// The backlog equals the session limit; connections accepted beyond the limit are
 			// closed at once.
-			portOsluskivanja.Listen((int)podesavanja.MaksimalnoSesija);
+			portOsluskivanja.Listen(podesavanja.MaksimalnoSesija);
 			while(true)
 			{
 				Socket s=portOsluskivanja.Accept();

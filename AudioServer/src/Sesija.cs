@@ -63,7 +63,7 @@ namespace AudioServer
         
             // Stvori soket za prenos obavestenja o stanju (povezani, UDP).
             portStanja = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            portStanja.Connect(new IPEndPoint(((IPEndPoint) soket.RemoteEndPoint).Address, (int) server.Podesavanja.PortStanja));
+            portStanja.Connect(new IPEndPoint(((IPEndPoint) soket.RemoteEndPoint).Address, server.Podesavanja.PortStanja));
         
             // Stvori nit za obradu komandi od strane sesije.
             nit = new Thread(new ThreadStart(this.ObradaKomandi));

@@ -21,7 +21,7 @@ namespace Protokol
 
 		public override void Izvrsi(Komande obrada)
 		{
-			obrada.BrisanjeIzBaze(zaglavlje.tip == tipKomande.TPP_NALOZI_BRISANJE ? true : false, id);
+			obrada.BrisanjeIzBaze(zaglavlje.tip == tipKomande.TPP_NALOZI_BRISANJE, id);
 		}
 
 		public override void Posalji(Socket s)

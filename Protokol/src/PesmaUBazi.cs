@@ -63,7 +63,7 @@ namespace Protokol
 			s.Send(BitConverter.GetBytes(len));
 			
 			BitConverter.GetBytes((Int32)id).CopyTo(b, 0);
-			BitConverter.GetBytes((short)duzina).CopyTo(b, 4);
+			BitConverter.GetBytes(duzina).CopyTo(b, 4);
 			BitConverter.GetBytes(vrem).CopyTo(b, 6);
 			BitConverter.GetBytes(naz.Length).CopyTo(b, 14);
 			BitConverter.GetBytes(izv.Length).CopyTo(b, 18);

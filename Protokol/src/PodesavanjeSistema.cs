@@ -35,8 +35,8 @@ namespace Protokol
 			zaglavlje.duzina += velicina;
 			zaglavlje.Posalji(s);
 			
-			BitConverter.GetBytes((Int16)vremeSesije).CopyTo(b, 0);
-			BitConverter.GetBytes((Int16)brojSesija).CopyTo(b, 2);
+			BitConverter.GetBytes(vremeSesije).CopyTo(b, 0);
+			BitConverter.GetBytes(brojSesija).CopyTo(b, 2);
 
 			s.Send(b);
 
