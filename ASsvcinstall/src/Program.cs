@@ -16,21 +16,21 @@ namespace AS.svcinstall
             {
                 return;
             }
-            var am = System.IO.Path.Combine(args[1], "AudioServer.exe");
-            if (!System.IO.File.Exists(am))
+            var audioServerExe = System.IO.Path.Combine(args[1], "AudioServer.exe");
+            if (!System.IO.File.Exists(audioServerExe))
             {
                 return;
             }
-            var dn = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("windir"), @"Microsoft.NET\Framework");
+            var frameworkFolder = System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("windir"), @"Microsoft.NET\Framework");
             // Matches framework folders such as v2.0.50727 or v4.0.30319. The first one holding
             // installutil.exe is used, and the break below ensures only one run.
-            var ds = System.IO.Directory.GetDirectories(dn, "v?.*");
-            foreach (var d in ds)
+            var versionFolders = System.IO.Directory.GetDirectories(frameworkFolder, "v?.*");
+            foreach (var d in versionFolders)
             {
-                var xe = System.IO.Path.Combine(d, "installutil.exe");
-                if (System.IO.File.Exists(xe))
+                var installUtil = System.IO.Path.Combine(d, "installutil.exe");
+                if (System.IO.File.Exists(installUtil))
                 {
-                    var si = new System.Diagnostics.ProcessStartInfo(xe);
+                    var si = new System.Diagnostics.ProcessStartInfo(installUtil);
                     si.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
                     if (string.Compare(args[0], "u", true) == 0)
                     {
@@ -49,7 +49,7 @@ namespace AS.svcinstall
                         // Arguments starts null, so += yields just the path part.
                         si.Arguments = "/u ";
                     }
-                    si.Arguments += "\"" + am + "\" /LogFile=";
+                    si.Arguments += "\"" + audioServerExe + "\" /LogFile=";
                     var pr = System.Diagnostics.Process.Start(si);
                     pr.WaitForExit();
                     // These leftovers are deleted whatever the tool's exit code.
