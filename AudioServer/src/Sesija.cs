@@ -316,12 +316,12 @@ namespace AudioServer
                 int prenet = 0;
                 while (prenet < vel)
                 {
-                    int veliSeg = vel - prenet;
-                    if (veliSeg > velSeg)
+                    int velPrijema = vel - prenet;
+                    if (velPrijema > velSeg)
                     {
-                        veliSeg = velSeg;
+                        velPrijema = velSeg;
                     }
-                    int p = soket.Receive(niz, veliSeg, SocketFlags.None);
+                    int p = soket.Receive(niz, velPrijema, SocketFlags.None);
                     if (p == 0)
                     {
                         // Klijent je zatvorio vezu pre kraja prenosa.
